@@ -71,7 +71,6 @@ class RdfDbServer
         }
         catch (QueryError e)
         {
-            records.Clear();
             result = "#" + e.code + ":" + e.Message;
         }
 
@@ -122,9 +121,10 @@ class RdfDbServer
 
             // the selected variables, then one record per distinct row of their values
 
+            List<string[]> triples = database(name);
             records.Add(variables.ToArray());
             HashSet<string> seen = new HashSet<string>();
-            foreach (Dictionary<string, string> bindings in solve(database(name), where))
+            foreach (Dictionary<string, string> bindings in solve(triples, where))
             {
                 string[] row = variables.ConvertAll(v => bindings[v]).ToArray();
                 if (seen.Add(string.Join("\t", row)))
