@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -52,7 +53,7 @@ public class QueryTests : IClassFixture<RdfDbStandIn>
         int code = rdfdb.runQuery("select ?n ?m from friends where (name ?p ?n), (mbox ?p ?m)", r => records.Add(string.Join("|", r)));
 
         Assert.Equal(0, code);
-        Assert.Equal(new[] { "?n|?m", "'Dan Brickley'|mailto:danbri@w3.org" }, records);
+        Assert.Equal(new[] { "?n|?m", "'Dan Brickley'|mailto:danbri@w3.org", "" }, records);
     }
 
     [Fact]
@@ -66,6 +67,21 @@ public class QueryTests : IClassFixture<RdfDbStandIn>
         int port = ((IPEndPoint)unused.LocalEndpoint).Port;
         unused.Stop();
         Assert.Equal(1, new RdfDbConnection("127.0.0.1", port).runQuery("create database people"));
+
+        // a server that reads the query and goes away before its status line
+        TcpListener dropping = new TcpListener(IPAddress.Loopback, 0);
+        dropping.Start();
+        Thread thread = new Thread(() =>
+        {
+            for (;;)
+                using (TcpClient client = dropping.AcceptTcpClient())
+                    new StreamReader(client.GetStream()).ReadLine();
+        });
+        thread.IsBackground = true;
+        thread.Start();
+        RdfDbConnection dropped = new RdfDbConnection("127.0.0.1", ((IPEndPoint)dropping.LocalEndpoint).Port);
+        Assert.Equal(1, dropped.runQuery("create database people"));
+        Assert.Equal(1, dropped.runQuery("select ?x from people where (name ?x ?y)", r => { }));
     }
 
     // types the query into the window, clicks Query and reads the status line

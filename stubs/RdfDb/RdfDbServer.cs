@@ -74,11 +74,11 @@ class RdfDbServer
             result = "#" + e.code + ":" + e.Message;
         }
 
-        // one record a line, fields separated by tabs, then the result code
+        // one record a line, fields separated by tabs, an empty line, then the result code
 
         foreach (string[] record in records)
             outstr.Write(string.Join("\t", record) + "\n");
-        outstr.Write(result + "\n");
+        outstr.Write("\n" + result + "\n");
         outstr.Flush();
     }
 

@@ -41,7 +41,7 @@ class QueryFrame : Form
     {
         // ignore blank records (the last one is empty most of the time)
         
-        if (record.Length <= 0)
+        if (record.Length <= 0 || (record.Length == 1 && record[0].Length == 0))
             return;
 
         // save the first line as the column definition

@@ -112,6 +112,11 @@ class RdfDbConnection
         for (;;)
         {
             responseline = instr.ReadLine();
+            if (responseline == null)
+            {
+                close();
+                return 1;
+            }
             if (responseline.StartsWith("#"))
             {
                 close();
@@ -145,6 +150,11 @@ class RdfDbConnection
         for (;;)
         {
             responseline = instr.ReadLine();
+            if (responseline == null)
+            {
+                close();
+                return 1;
+            }
             if (responseline.StartsWith("#"))
             {
                 close();
